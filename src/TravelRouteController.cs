@@ -8,7 +8,6 @@ using TravelEntities.Extersions;
 using TravelDAL;
 using NPoco;
 using System.Data.SqlClient;
-using TravelWeb.Filter;
 
 namespace TravelWeb.Controllers
 {

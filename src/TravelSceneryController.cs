@@ -8,7 +8,6 @@ using TravelEntities.Extersions;
 using TravelDAL;
 using NPoco;
 using TravelExternals;
-using TravelWeb.Filter;
 
 namespace TravelWeb.Controllers
 {

@@ -1,0 +1,12 @@
+namespace TravelWXLib
+{
+    public class WXAppRuntime
+    {
+        public static string LastSignature { get; private set; }
+
+        public void SaveSignature(string signature)
+        {
+            LastSignature = signature;
+        }
+    }
+}
