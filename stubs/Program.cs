@@ -16,10 +16,11 @@ namespace TravelWeb
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
             var server = new HttpMessageInvoker(new HttpServer(config));
+            var url = ConfigurationManager.AppSettings["ListenUrl"];
             var listener = new HttpListener();
-            listener.Prefixes.Add(ConfigurationManager.AppSettings["ListenUrl"]);
+            listener.Prefixes.Add(url);
             listener.Start();
-            Console.WriteLine("Listening on " + ConfigurationManager.AppSettings["ListenUrl"]);
+            Console.WriteLine("Listening on " + url);
             while (true)
             {
                 var context = listener.GetContext();

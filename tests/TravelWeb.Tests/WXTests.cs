@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -68,17 +69,17 @@ namespace TravelWeb.Tests
             Assert.Contains("<ToUserName><![CDATA[user1]]></ToUserName><FromUserName><![CDATA[gh_1]]></FromUserName>", reply);
             Assert.Contains("transfer_customer_service", reply);
 
-            var pool = ConnectionMultiplexer.Connect("localhost").GetDatabase().ListRange("WeixinEventPool").Select(e => e.ToString());
+            var pool = ConnectionMultiplexer.Connect(ConfigurationManager.AppSettings["Redis"]).GetDatabase().ListRange("WeixinEventPool").Select(e => e.ToString());
             Assert.Contains(pool, e => e.Contains(nonce) && e.Contains("你好"));
         }
 
         [Theory]
-        [InlineData("wx0000000000000000", "n")]
+        [InlineData("", "n")]
         [InlineData("wxOtherApp", "")]
         [InlineData(null, "")]
         public void Post_RefusesWhatDoesNotDecrypt(string appId, string otherNonce)
         {
-            var encrypt = appId == null ? Convert.ToBase64String(new byte[32]) : Encrypt("<xml></xml>", appId);
+            var encrypt = appId == null ? Convert.ToBase64String(new byte[32]) : Encrypt("<xml></xml>", appId == "" ? Info.AppId : appId);
             var url = $"wx?signature={Sha1(Info.ServerToken, "1", "n", encrypt)}&timestamp=1&nonce=n{otherNonce}";
             Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, url, $"<xml><Encrypt>{encrypt}</Encrypt></xml>").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, url, "not xml").StatusCode);
