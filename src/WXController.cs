@@ -97,7 +97,7 @@ namespace TravelWeb.Controllers
                 case WxMsgTypeConst.Event:
                 case WxMsgTypeConst.Voice:
                 case WxMsgTypeConst.Video:
-                    resp = $"<xml><ToUserName><![CDATA[{msg.FromUser}]]></ToUserName><FromUserName><![CDATA[{msg.ToUser}]]></FromUserName><CreateTime>{msg.CreateTime.Ticks}</CreateTime><MsgType><![CDATA[transfer_customer_service]]></MsgType></xml>";
+                    resp = $"<xml><ToUserName><![CDATA[{msg.FromUser}]]></ToUserName><FromUserName><![CDATA[{msg.ToUser}]]></FromUserName><CreateTime>{new DateTimeOffset(msg.CreateTime).ToUnixTimeSeconds()}</CreateTime><MsgType><![CDATA[transfer_customer_service]]></MsgType></xml>";
                     break;
                 case WxMsgTypeConst.Music:
                     break;

@@ -66,7 +66,7 @@ namespace TravelWeb.Tests
             var response = Send(HttpMethod.Post, $"wx?signature={Sha1(Info.ServerToken, "1700000000", nonce, encrypt)}&timestamp=1700000000&nonce={nonce}",
                 $"<xml><Encrypt>{encrypt}</Encrypt></xml>");
             var reply = response.Content.ReadAsStringAsync().Result;
-            Assert.Contains("<ToUserName><![CDATA[user1]]></ToUserName><FromUserName><![CDATA[gh_1]]></FromUserName>", reply);
+            Assert.Contains("<ToUserName><![CDATA[user1]]></ToUserName><FromUserName><![CDATA[gh_1]]></FromUserName><CreateTime>1700000000</CreateTime>", reply);
             Assert.Contains("transfer_customer_service", reply);
 
             var pool = ConnectionMultiplexer.Connect(ConfigurationManager.AppSettings["Redis"]).GetDatabase().ListRange("WeixinEventPool").Select(e => e.ToString());
