@@ -20,7 +20,6 @@ namespace TravelWeb.Controllers
         [HttpPost]
         public HttpResponseMessage Post(string signature, string timestamp, string nonce)
         {
-            string encryptStr = string.Empty;
             var msgOut = Request.Content.ReadAsStringAsync().Result;
 
             var singModel = new WeixinEventModel(signature, timestamp, nonce);
