@@ -20,21 +20,21 @@ namespace TravelWeb.Controllers
         [HttpPost]
         public HttpResponseMessage Post(string signature, string timestamp, string nonce)
         {
-            var msgOut = Request.Content.ReadAsStringAsync().Result;
+            var postData = Request.Content.ReadAsStringAsync().Result;
 
-            var singModel = new WeixinEventModel(signature, timestamp, nonce);
+            var eventModel = new WeixinEventModel(signature, timestamp, nonce);
             var wxc = new Tencent.WXBizMsgCrypt(_wxInfo.ServerToken, _wxInfo.EncodingAESKey, _wxInfo.AppId);
             string originXml = string.Empty;
-            int decryptResult = wxc.DecryptMsg(signature, timestamp, nonce, msgOut, ref originXml);
+            int decryptResult = wxc.DecryptMsg(signature, timestamp, nonce, postData, ref originXml);
             if (decryptResult != 0)
             {
                 return new HttpResponseMessage(HttpStatusCode.BadRequest);
             }
-            singModel.Xml = originXml;
+            eventModel.Xml = originXml;
 
-            //发布Redis事件，供Worder从事件池取出处理
-            RedisPub.PushWeixinEvent(singModel);
-            var responseStr = getResposeMessage(WxFactory.ParseFromXml(originXml));
+            //发布Redis事件，供Worker从事件池取出处理
+            RedisPub.PushWeixinEvent(eventModel);
+            var responseStr = getResponseMessage(WxFactory.ParseFromXml(originXml));
             var response = new HttpResponseMessage
             {
                 Content = new StringContent(responseStr, Encoding.UTF8, "application/xml")
@@ -86,7 +86,7 @@ namespace TravelWeb.Controllers
         }
 
 
-        private static string getResposeMessage(WxBaseMessage msg)
+        private static string getResponseMessage(WxBaseMessage msg)
         {
             string resp = "success";
             switch (msg.MsgType)
