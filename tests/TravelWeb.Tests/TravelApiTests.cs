@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static System.Net.Http.HttpMethod;
+using static TravelEntities.TravelMetaKindConst;
 
 namespace TravelWeb.Tests
 {
@@ -111,9 +112,9 @@ namespace TravelWeb.Tests
         public void Meta_ListsByKindObjectAndKey()
         {
             var id = NewRoute("r");
-            PutMeta(1, id, "season", "spring");
-            var price = (int)PutMeta(1, id, "price", "10")["TravelMetaId"];
-            PutMeta(2, id, "price", "20");
+            PutMeta(Route, id, "season", "spring");
+            var price = (int)PutMeta(Route, id, "price", "10")["TravelMetaId"];
+            PutMeta(Scenery, id, "price", "20");
             Assert.Equal(2, Read($"travelmeta/route/{id}").Count());
             Assert.Equal(new[] { price }, Read($"travelmeta/route/{id}?key=price").Select(m => (int)m["TravelMetaId"]));
             Assert.Equal("20", (string)Read($"travelmeta/scenery/{id}").Single()["MetaValue"]);
@@ -124,14 +125,14 @@ namespace TravelWeb.Tests
         {
             string noKind = "没有指定实体对象类型，无法新增", noKey = "没有指定MetaKey或MetaValue，无法新增";
             var objectId = NewRoute("r");
-            var id = (int)PutMeta(1, objectId, "k", "v")["TravelMetaId"];
-            Assert.Equal(noKind, (string)PutMeta(0, 1, "k", "v")["Message"]);
-            Assert.Equal(noKey, (string)PutMeta(1, 1, "k", "")["Message"]);
+            var id = (int)PutMeta(Route, objectId, "k", "v")["TravelMetaId"];
+            Assert.Equal(noKind, (string)PutMeta(All, 1, "k", "v")["Message"]);
+            Assert.Equal(noKey, (string)PutMeta(Route, 1, "k", "")["Message"]);
             var url = $"travelmeta/{id}";
             Assert.Equal("提供的 TravelMetaId 不一致！放弃更新", (string)Call(Post, url + "1", new { TravelMetaId = id })["Message"]);
             Assert.Equal(noKind, (string)Call(Post, url, new { TravelMetaId = id, MetaKey = "k", MetaValue = "v" })["Message"]);
-            Assert.Equal(noKey, (string)Call(Post, url, new { TravelMetaId = id, ObjectKind = 1, MetaValue = "v" })["Message"]);
-            Call(Post, url, new { TravelMetaId = id, ObjectKind = 1, ObjectId = objectId, MetaKey = "k", MetaValue = "w" });
+            Assert.Equal(noKey, (string)Call(Post, url, new { TravelMetaId = id, ObjectKind = Route, MetaValue = "v" })["Message"]);
+            Call(Post, url, new { TravelMetaId = id, ObjectKind = Route, ObjectId = objectId, MetaKey = "k", MetaValue = "w" });
             Assert.Equal("w", (string)Read($"travelmeta/route/{objectId}").Single()["MetaValue"]);
         }
 
@@ -139,10 +140,10 @@ namespace TravelWeb.Tests
         public void Meta_Deletes()
         {
             var id = NewRoute("r");
-            var one = (int)PutMeta(1, id, "a", "1")["TravelMetaId"];
-            PutMeta(1, id, "b", "2");
-            PutMeta(1, id, "c", "3");
-            PutMeta(2, id, "a", "4");
+            var one = (int)PutMeta(Route, id, "a", "1")["TravelMetaId"];
+            PutMeta(Route, id, "b", "2");
+            PutMeta(Route, id, "c", "3");
+            PutMeta(Scenery, id, "a", "4");
             Assert.Equal(1, (int)Call(Delete, $"travelmeta/{one}"));
             Assert.Equal(1, (int)Call(Delete, $"travelmeta/route/{id}?key=b"));
             Assert.Equal("c", (string)Read($"travelmeta/route/{id}").Single()["MetaKey"]);
